@@ -1,0 +1,6 @@
+namespace ErpClient.Update
+{
+    internal class ManagementObjectSearcher
+    {
+    }
+}
