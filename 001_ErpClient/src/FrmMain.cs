@@ -1,13 +1,9 @@
 using System;
 using System.Windows.Forms;
 using ErpCommon.ErpForm;
-using ErpCommon.Util;
 using ErpCommon;
-using ErpCommon.CommonJs;
 using CefSharp;
 using ErpClient.Html;
-using ErpClient.FrmClientOther;
-using ErpClient.FrmBusModular;
 using ErpCommon.Msg;
 using ErpClient.Update;
 
@@ -44,7 +40,7 @@ namespace ErpClient
                 }
                 string MainUrl = "";
 
-                    if (Update.PortConnection.PortConn(AppUtil.ErpSrvUpdateIp, AppUtil.NginxM))
+                    if (PortConnection.PortConn(AppUtil.ErpSrvUpdateIp, AppUtil.NginxM))
                     {
                         MainUrl = string.Format("http://{0}:{1}", AppUtil.ErpSrvUpdateIp, AppUtil.NginxM);
                     }

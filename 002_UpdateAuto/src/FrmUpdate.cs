@@ -97,13 +97,13 @@ namespace UpdateAuto
                 }
             }
 
-            // RsUpdate.cfg is replaced only when every listed file was copied, so the stored
+            // BrisaLin.cfg is replaced only when every listed file was copied, so the stored
             // version changes only on a complete update.
             if (bResult)
             {
-                // 更新RsUpdate.cfg 配置文件
-                File.Copy(AppUtil.MainAppPath + @"update\RsUpdate.cfg", AppUtil.MainAppPath + @"RsUpdate.cfg", true);
-                UpdateListBox("正在替换 RsUpdate.cfg", "RsUpdate.cfg 替换成功！", false, Color.Blue);
+                // 更新BrisaLin.cfg 配置文件
+                File.Copy(AppUtil.MainAppPath + @"update\BrisaLin.cfg", AppUtil.MainAppPath + @"BrisaLin.cfg", true);
+                UpdateListBox("正在替换 BrisaLin.cfg", "BrisaLin.cfg 替换成功！", false, Color.Blue);
 
                 UpdateListBox("升级成功！", "本次升级完成...", false, Color.Blue);
                 this.Invoke(new EventHandler(delegate

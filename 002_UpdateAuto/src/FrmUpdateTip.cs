@@ -81,7 +81,7 @@ namespace UpdateAuto
             }
 
             // This runs even if filelist.ini could not be read. With an empty list nothing is
-            // copied, bResult stays true, and RsUpdate.cfg is still replaced.
+            // copied, bResult stays true, and BrisaLin.cfg is still replaced.
             UpdateInfo("正在准备升级文件...", Color.Black);
             // 升级线程
             threadUpdate = new Thread(new ThreadStart(UpdateRun));
@@ -121,9 +121,9 @@ namespace UpdateAuto
             // The version config is copied only when every file succeeded.
             if (bResult)
             {
-                // 更新RsUpdate.cfg 配置文件
-                File.Copy(AppUtil.MainAppPath + @"update\RsUpdate.cfg", AppUtil.MainAppPath + @"RsUpdate.cfg", true);
-                UpdateInfo("正在替换 RsUpdate.cfg", Color.Black);
+                // 更新BrisaLin.cfg 配置文件
+                File.Copy(AppUtil.MainAppPath + @"update\BrisaLin.cfg", AppUtil.MainAppPath + @"BrisaLin.cfg", true);
+                UpdateInfo("正在替换 BrisaLin.cfg", Color.Black);
                 UpdateInfo("本次升级完成...", Color.Black);
             }
             else

@@ -10,7 +10,6 @@ using ErpCommon.Net;
 using Newtonsoft.Json;
 using ErpCommon.Model;
 using ErpCommon.Msg;
-using ErpCommon.Notification;
 using ErpCommon.Html;
 using ErpClient.Update;
 using ErpCommon.TcpUdp;
@@ -51,7 +50,7 @@ namespace ErpClient.Html
         public bool openUrl(string siteUrl)
         {
             TimeSpan TimeSpanFo = DateTime.Now.Subtract(LastOptTime);
-            if (TimeSpanFo.Seconds >= 2)
+            if (TimeSpanFo.TotalSeconds >= 2)
             {
                 LastOptTime = System.DateTime.Now;
                 LogWrite.WriteLine(String.Format("SuspendJS.openUrl siteUrl={0}", siteUrl));
@@ -70,7 +69,7 @@ namespace ErpClient.Html
                 return false;
             }
             TimeSpan TimeSpanFo = DateTime.Now.Subtract(LastOptTime);
-            if (TimeSpanFo.Seconds >= 1)
+            if (TimeSpanFo.TotalSeconds >= 1)
             {
                 LastOptTime = System.DateTime.Now;
                 LogWrite.WriteLine(String.Format("SuspendJS.setBuyCommodity dataId={0}", dataId));

@@ -8,7 +8,6 @@ using ErpCommon.Net;
 using Newtonsoft.Json;
 using ErpCommon.Model;
 using ErpCommon.Msg;
-using ErpCommon.Notification;
 using ErpCommon.Html;
 using ErpClient.Update;
 using ErpCommon.TcpUdp;

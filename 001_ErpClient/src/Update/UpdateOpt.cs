@@ -108,7 +108,7 @@ namespace ErpClient.Update
             string appVersion = "";
             if (System.IO.File.Exists(iniFile))
             {
-                appVersion = ReadIni(AppUtil.IniGalterioNameClient, "ExeVersion", "", iniFile);
+                appVersion = ReadIni(AppUtil.IniGrgNameClient, "ExeVersion", "", iniFile);
                 if (appVersion == null || appVersion == "")
                     appVersion = "1.0.0.0";
             }
@@ -126,7 +126,7 @@ namespace ErpClient.Update
         public static string GetUpdateVersion()
         {
             string iniFile = AppUtil.AppPath + @"update\BrisaLin.cfg";
-            string updateVer = ReadIni(AppUtil.IniGalterioNameClient, "ExeVersion", "", iniFile);
+            string updateVer = ReadIni(AppUtil.IniGrgNameClient, "ExeVersion", "", iniFile);
             if (updateVer == "")
             {
                 updateVer = "1.0.0.0";
@@ -143,7 +143,7 @@ namespace ErpClient.Update
             try
             {
                 string iniFile = AppUtil.AppPath + @"update\BrisaLin.cfg";
-                string updateType = ReadIni(AppUtil.IniGalterioNameClient, "AutoUpdate", "", iniFile);
+                string updateType = ReadIni(AppUtil.IniGrgNameClient, "AutoUpdate", "", iniFile);
                 if (updateType == "")
                 {
                     updateType = "0";
@@ -244,7 +244,7 @@ namespace ErpClient.Update
             bool result = true;
             try
             {
-                string packageName = ReadIni(AppUtil.IniGalterioNameClient, "BrisaLinPackage", "", AppUtil.AppPath+ @"update\BrisaLin.cfg");
+                string packageName = ReadIni(AppUtil.IniGrgNameClient, "BrisaLinPackage", "", AppUtil.AppPath+ @"update\BrisaLin.cfg");
                
                 if (!System.IO.Directory.Exists(AppUtil.AppPath + @"update\temp"))
                 {

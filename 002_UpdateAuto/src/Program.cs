@@ -1,0 +1,46 @@
+using System;
+using System.Diagnostics;
+using System.Windows.Forms;
+
+namespace UpdateAuto
+{
+    static class Program
+    {
+        /// <summary>
+        /// 有参数（"要重启的程序" "-" "标题"）时静默升级后重启该程序；无参数时显示升级窗口
+        /// </summary>
+        [STAThread]
+        static void Main(string[] args)
+        {
+            Application.EnableVisualStyles();
+            Application.SetCompatibleTextRenderingDefault(false);
+            LogWrite.WriteLine("升级程序启动参数=" + string.Join(" ", args));
+            if (args.Length >= 3)
+            {
+                AppUtil.StartExeName = args[0];
+                AppUtil.AppTitle = args[2];
+                AppUtil.CurFrmUpdateTip = new FrmUpdateTip();
+                Application.Run(AppUtil.CurFrmUpdateTip);
+            }
+            else
+            {
+                Application.Run(new FrmUpdate());
+            }
+        }
+
+        /// <summary>
+        /// 查找正在运行的指定名称（小写）程序，没有返回null
+        /// </summary>
+        public static Process FindExeExists(string exeName)
+        {
+            foreach (Process process in Process.GetProcesses())
+            {
+                if (exeName.Equals(process.ProcessName.ToLower()) && process.Id != Process.GetCurrentProcess().Id)
+                {
+                    return process;
+                }
+            }
+            return null;
+        }
+    }
+}

@@ -1,0 +1,54 @@
+#!/usr/bin/env bash
+# bash run.sh test       build everything and run the tests (starts the stand-in servers and Xvfb)
+# bash run.sh erpclient  start ErpClient with the stand-in servers (and Xvfb when no DISPLAY is set)
+# bash run.sh updater    start AlraLiaUpdateAuto from ErpClient's folder (no arguments: the update window)
+set -euo pipefail
+cd "$(dirname "$0")"
+ROOT=$PWD
+RUN=$ROOT/.stubs-run
+OUT=$ROOT/001_ErpClient/bin/Debug
+export MONO_IOMAP=all PATH=$ROOT/stubs/bin:$PATH ERP_IEXPLORE_LOG=${ERP_IEXPLORE_LOG:-$RUN/iexplore.log}
+mkdir -p "$RUN/update"
+
+start_servers() {
+  if ! (exec 3<>/dev/tcp/127.0.0.1/55998) 2>/dev/null; then
+    nohup python3 stubs/servers.py >> "$RUN/servers.log" 2>&1 &
+    for _ in $(seq 50); do (exec 3<>/dev/tcp/127.0.0.1/8088) 2>/dev/null && break; sleep 0.2; done
+  fi
+  echo "stand-in servers: 127.0.0.1 (log $RUN/servers.log)"
+}
+
+start_display() {
+  if [ -z "${DISPLAY:-}" ]; then
+    export DISPLAY=:99
+    if ! xdpyinfo -display :99 >/dev/null 2>&1; then
+      nohup Xvfb :99 -screen 0 1600x1000x24 -dpi 96 > "$RUN/xvfb.log" 2>&1 &
+      for _ in $(seq 50); do xdpyinfo -display :99 >/dev/null 2>&1 && break; sleep 0.2; done
+    fi
+  fi
+}
+
+build() { dotnet build ErpClient.sln -nologo -v q; }
+
+case "${1:-}" in
+  test)
+    build
+    start_servers
+    start_display
+    T=$ROOT/tests/bin/Debug
+    cp -r "$HOME/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/." "$T/"
+    cd "$T" && mono xunit.console.exe ErpClient.Tests.dll -noshadow -parallel none
+    ;;
+  erpclient)
+    [ -f "$OUT/ErpClient.exe" ] || build
+    start_servers
+    start_display
+    cd "$OUT" && exec mono ErpClient.exe "${@:2}"
+    ;;
+  updater)
+    [ -f "$OUT/AlraLiaUpdateAuto.exe" ] || build
+    start_display
+    cd "$OUT" && exec mono AlraLiaUpdateAuto.exe "${@:2}"
+    ;;
+  *) sed -n '2,4p' "$0"; exit 2 ;;
+esac
