@@ -30,25 +30,40 @@ start_display() {
 
 build() { dotnet build ErpClient.sln -nologo -v q; }
 
+# Mono names a process after its runtime binary, so each program runs under a copy of the
+# runtime named after it: the single-instance check and the updater find processes by name.
+launcher() {
+  mkdir -p "$RUN/launch"
+  [ -x "$RUN/launch/$1" ] || cp "$(readlink -f "$(command -v mono)")" "$RUN/launch/$1"
+  echo "$RUN/launch/$1"
+}
+
 case "${1:-}" in
   test)
     build
     start_servers
     start_display
     T=$ROOT/tests/bin/Debug
-    cp -r "$HOME/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/." "$T/"
-    cd "$T" && mono xunit.console.exe ErpClient.Tests.dll -noshadow -parallel none
+    PKGS=$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')
+    cp -r "$PKGS/xunit.runner.console/2.9.3/tools/net472/." "$T/"
+    cd "$T"
+    rc=0
+    mono xunit.console.exe ErpClient.Tests.dll -noshadow -parallel none -xml results.xml || rc=$?
+    python3 -c "import xml.etree.ElementTree as E; a=E.parse('results.xml').getroot().find('assembly'); t,f,s=(int(a.get(k)) for k in ('total','failed','skipped')); print('%d passed, %d failed, %d skipped' % (t-f-s, f, s))" || rc=1
+    exit $rc
     ;;
   erpclient)
     [ -f "$OUT/ErpClient.exe" ] || build
     start_servers
     start_display
-    cd "$OUT" && exec mono ErpClient.exe "${@:2}"
+    L=$(launcher ErpClient)
+    cd "$OUT" && exec "$L" ErpClient.exe "${@:2}"
     ;;
   updater)
     [ -f "$OUT/AlraLiaUpdateAuto.exe" ] || build
     start_display
-    cd "$OUT" && exec mono AlraLiaUpdateAuto.exe "${@:2}"
+    L=$(launcher AlraLiaUpdateAuto)
+    cd "$OUT" && exec "$L" AlraLiaUpdateAuto.exe "${@:2}"
     ;;
   *) sed -n '2,4p' "$0"; exit 2 ;;
 esac

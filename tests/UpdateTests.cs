@@ -1,0 +1,176 @@
+using System;
+using System.Diagnostics;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Windows.Forms;
+using ErpClient.Update;
+using Ionic.Zip;
+using UpdateAuto;
+using Xunit;
+
+namespace ErpClient.Tests
+{
+    /// <summary>Jobs 11, 14 and 15: self-update from the Erp server, and the updater, in an install folder of their own.</summary>
+    public class UpdateTests : IDisposable
+    {
+        readonly string dir = Path.Combine(Path.GetTempPath(), "erp-update-" + Guid.NewGuid().ToString("N"));
+        readonly string appPath = ErpClient.AppUtil.AppPath;
+
+        public UpdateTests()
+        {
+            Directory.CreateDirectory(Temp);
+            ErpClient.AppUtil.AppPath = dir + "\\";
+            UpdateAuto.AppUtil.MainAppPath = dir + "\\";
+            Cfg(Path.Combine(dir, "BrisaLin.cfg"), "1.0.0.0", 0);
+        }
+
+        public void Dispose()
+        {
+            ErpClient.AppUtil.AppPath = appPath;
+            ErpClient.AppUtil.StratUpdateFlag = 0;
+            Directory.Delete(dir, true);
+        }
+
+        string Temp { get { return Path.Combine(dir, "update", "temp"); } }
+
+        static void Cfg(string path, string version, int autoUpdate)
+        {
+            File.WriteAllText(path, "[RsErpClient]\r\nExeVersion=" + version + "\r\nAutoUpdate=" + autoUpdate + "\r\nBrisaLinPackage=p.zip\r\n");
+        }
+
+        static byte[] Zip(params string[] namesAndTexts)
+        {
+            using (ZipFile zip = new ZipFile())
+            using (MemoryStream stream = new MemoryStream())
+            {
+                for (int i = 0; i < namesAndTexts.Length; i += 2) zip.AddEntry(namesAndTexts[i], namesAndTexts[i + 1]);
+                zip.Save(stream);
+                return stream.ToArray();
+            }
+        }
+
+        [Fact]
+        public void UpdatePackageIsReceivedFromTheErpServer()
+        {
+            using (FakeErpServer erp = new FakeErpServer())
+            {
+                byte[] zip = Zip("filelist.ini", "a.txt", "a.txt", "new");
+                erp.Package["BrisaLin.cfg"] = Encoding.ASCII.GetBytes("[RsErpClient]\r\nExeVersion=1.0.0.1\r\n");
+                erp.Package["p.zip"] = zip;
+                Assert.True(new ClientSocketOpt("127.0.0.1", erp.Port).ConnectServer());
+                Ui.Until(() => ErpClient.AppUtil.StratUpdateFlag == 1);
+                Assert.Equal(new[] { "1101.0.0.0" }, erp.Messages);
+                Assert.Equal(zip, File.ReadAllBytes(Path.Combine(dir, "update", "p.zip")));
+                Assert.Equal("1.0.0.1", UpdateOpt.GetUpdateVersion());
+            }
+        }
+
+        [Fact]
+        public void PackageFileNamesOutsideTheUpdateFolderAreRefused()
+        {
+            using (FakeErpServer erp = new FakeErpServer())
+            {
+                erp.Package["../escaped.txt"] = new byte[] { 1 };
+                Assert.True(new ClientSocketOpt("127.0.0.1", erp.Port).ConnectServer());
+                Ui.Until(() => erp.Messages.Count == 1);
+                System.Threading.Thread.Sleep(1000);
+                Assert.False(File.Exists(Path.Combine(dir, "escaped.txt")));
+                Assert.Equal(0, ErpClient.AppUtil.StratUpdateFlag);
+            }
+        }
+
+        [Fact]
+        public void OnlyANewerAutomaticPackageIsUnzipped()
+        {
+            string update = Path.Combine(dir, "update", "BrisaLin.cfg");
+            Cfg(update, "1.0.0.0", 0);
+            Assert.False(UpdateOpt.IsUpdate());
+            Cfg(update, "1.0.0.1", 1);
+            Assert.False(UpdateOpt.IsUpdate());
+            Cfg(update, "1.0.0.10", 0);
+            Assert.True(UpdateOpt.IsUpdate());
+            Cfg(Path.Combine(dir, "BrisaLin.cfg"), "1.0.0.9", 0);
+            Assert.True(UpdateOpt.IsUpdate());
+            Cfg(Path.Combine(dir, "BrisaLin.cfg"), "1.0.1.0", 0);
+            Assert.False(UpdateOpt.IsUpdate());
+
+            File.WriteAllBytes(Path.Combine(dir, "update", "p.zip"), Zip("filelist.ini", "a.txt", "a.txt", "new"));
+            Assert.True(UpdateOpt.UnZipPackage());
+            Assert.Equal("new", File.ReadAllText(Path.Combine(Temp, "a.txt")));
+            File.WriteAllBytes(Path.Combine(dir, "update", "p.zip"), Zip("../escaped.txt", "x"));
+            Assert.False(UpdateOpt.UnZipPackage());
+            Assert.False(File.Exists(Path.Combine(dir, "update", "escaped.txt")));
+        }
+
+        /// <summary>The package as UnZipPackage leaves it in update\temp, and the installed updater ThreadUpate starts.</summary>
+        void Package(string fileList)
+        {
+            foreach (string file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "AlraLiaUpdateAuto.exe*").Concat(Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "System.*.dll")))
+                File.Copy(file, Path.Combine(dir, Path.GetFileName(file)));
+            File.WriteAllText(Path.Combine(Temp, "filelist.ini"), fileList);
+            File.WriteAllText(Path.Combine(Temp, "a.txt"), "new a");
+            Directory.CreateDirectory(Path.Combine(Temp, "sub"));
+            File.WriteAllText(Path.Combine(Temp, "sub", "b.txt"), "new b");
+            File.WriteAllText(Path.Combine(dir, "a.txt"), "old a");
+            Cfg(Path.Combine(dir, "update", "BrisaLin.cfg"), "1.0.0.1", 0);
+        }
+
+        void RunSilentUpdate()
+        {
+            using (Process updater = Ui.Run(Ui.Launcher("AlraLiaUpdateAuto"), "AlraLiaUpdateAuto.exe \"Restarted\" \"AlraLia\" \"Erp网民端升级工具\"", dir))
+            {
+                Assert.True(updater.WaitForExit(30000));
+            }
+        }
+
+        [Fact]
+        public void SilentUpdateReplacesTheListedFilesAndTheVersionThenRestartsTheClient()
+        {
+            Package("a.txt\r\nsub\\b.txt\r\n");
+            RunSilentUpdate();
+            Assert.Equal("new a", File.ReadAllText(Path.Combine(dir, "a.txt")));
+            Assert.Equal("new b", File.ReadAllText(Path.Combine(dir, "sub", "b.txt")));
+            Assert.Equal("1.0.0.1", UpdateOpt.GetAppVersion());
+            string log = File.ReadAllText(Directory.GetFiles(Path.Combine(dir, "Log"), "Update_*.log").Single());
+            Assert.Contains("StartInfo.FileName =" + dir + "\\Restarted.exe", log);
+        }
+
+        [Fact]
+        public void SilentUpdateWithAMissingOrEscapingFileKeepsTheOldVersion()
+        {
+            Package("a.txt\r\nmissing.txt\r\n");
+            RunSilentUpdate();
+            Assert.Equal("new a", File.ReadAllText(Path.Combine(dir, "a.txt")));
+            Assert.Equal("1.0.0.0", UpdateOpt.GetAppVersion());
+
+            File.WriteAllText(Path.Combine(dir, "update", "a.txt"), "escaped");
+            File.WriteAllText(Path.Combine(Temp, "filelist.ini"), "../a.txt\r\n");
+            RunSilentUpdate();
+            Assert.Equal("escaped", File.ReadAllText(Path.Combine(dir, "update", "a.txt")));
+            Assert.Equal("1.0.0.0", UpdateOpt.GetAppVersion());
+        }
+
+        [Fact]
+        public void UpdateWindowShowsTheFailedFileInRedAndRetries()
+        {
+            Package("a.txt\r\nmissing.txt\r\n");
+            FrmUpdate form = Ui.Open(new FrmUpdate());
+            Button restart = Ui.Field<Button>(form, "btnRestart");
+            MyListBox list = Ui.Field<MyListBox>(form, "listBoxUpdateFile");
+            Ui.Until(() => restart.Enabled);
+            Assert.Equal("重新升级", restart.Text);
+            Assert.Contains(list.Items.Cast<MyListBox.LogItem>(), item => item.Color == Color.Red && item.Text.StartsWith("missing.txt"));
+            Assert.Equal("1.0.0.0", UpdateOpt.GetAppVersion());
+
+            File.WriteAllText(Path.Combine(Temp, "missing.txt"), "found");
+            restart.PerformClick();
+            Ui.Until(() => restart.Text == "立即重启");
+            Assert.DoesNotContain(list.Items.Cast<MyListBox.LogItem>(), item => item.Color == Color.Red);
+            Assert.Equal("found", File.ReadAllText(Path.Combine(dir, "missing.txt")));
+            Assert.Equal("1.0.0.1", UpdateOpt.GetAppVersion());
+            form.Hide();
+        }
+    }
+}
