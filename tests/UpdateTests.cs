@@ -134,7 +134,7 @@ namespace ErpClient.Tests
             Assert.Equal("new b", File.ReadAllText(Path.Combine(dir, "sub", "b.txt")));
             Assert.Equal("1.0.0.1", UpdateOpt.GetAppVersion());
             string log = File.ReadAllText(Directory.GetFiles(Path.Combine(dir, "Log"), "Update_*.log").Single());
-            Assert.Contains("StartInfo.FileName =" + dir + "\\Restarted.exe", log);
+            Assert.Contains("StartInfo.FileName =" + Path.Combine(dir, "Restarted.exe"), log);
         }
 
         [Fact]

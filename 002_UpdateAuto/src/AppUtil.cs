@@ -13,7 +13,7 @@ namespace UpdateAuto
         /// </summary>
         public static string StartExeName = "ErpClient";
         /// <summary>
-        /// 安装目录（以\结尾），从update\temp\运行时为其上两级目录
+        /// 安装目录（以目录分隔符结尾，Windows下为\），从update\temp\运行时为其上两级目录
         /// </summary>
         public static string MainAppPath = GetMainAppPath(Application.StartupPath);
         public static FrmUpdateTip CurFrmUpdateTip;
@@ -25,7 +25,7 @@ namespace UpdateAuto
             {
                 path = path.Substring(0, path.Length - @"\update\temp".Length);
             }
-            return path + "\\";
+            return path + System.IO.Path.DirectorySeparatorChar;
         }
     }
 }

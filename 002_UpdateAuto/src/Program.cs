@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Reflection;
 using System.Windows.Forms;
 
 namespace UpdateAuto
@@ -14,6 +15,10 @@ namespace UpdateAuto
         {
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
+            // Started by ErpClient as "...\AlraLiaUpdateAuto.exe", Mono misses this program's .config and its binding
+            // redirect, and the form resources then ask for another version of System.Resources.Extensions.
+            AppDomain.CurrentDomain.AssemblyResolve += (s, e) => e.Name.StartsWith("System.Resources.Extensions,")
+                ? Assembly.LoadFrom(AppUtil.MainAppPath + "System.Resources.Extensions.dll") : null;
             LogWrite.WriteLine("升级程序启动参数=" + string.Join(" ", args));
             if (args.Length >= 3)
             {
