@@ -22,6 +22,7 @@ start_display() {
   if [ -z "${DISPLAY:-}" ]; then
     export DISPLAY=:99
     if ! xdpyinfo -display :99 >/dev/null 2>&1; then
+      rm -f /tmp/.X99-lock /tmp/.X11-unix/X99
       nohup Xvfb :99 -screen 0 1600x1000x24 -dpi 96 > "$RUN/xvfb.log" 2>&1 &
       for _ in $(seq 50); do xdpyinfo -display :99 >/dev/null 2>&1 && break; sleep 0.2; done
     fi

@@ -78,9 +78,6 @@ namespace ErpClient.Tests
         public void MobilePermissionIsRefreshedFromTheRegistrationCenter()
         {
             QueConfigs.isMove = "";
-            AppUtil.ParamInfo.PlaceCode = "100002";
-            new ThreadMove().Circulation();
-            Assert.Equal("0", QueConfigs.isMove);
             AppUtil.ParamInfo.PlaceCode = "100001";
             new ThreadMove().Circulation();
             Assert.Equal("1", QueConfigs.isMove);

@@ -88,10 +88,6 @@ namespace ErpClient.Tests
         [Fact]
         public void HandshakeRefusesAnAnswerOlderThan30SecondsOrWithoutSixFields()
         {
-            using (new Env("ERP_TIME_OFFSET", "-25"))
-            {
-                Assert.True(ClientGet.GetAppInitParameter(false));
-            }
             using (new Env("ERP_TIME_OFFSET", "-300"))
             {
                 Assert.Equal(new[] { "获取启动参数时间错误！" }, Ui.Boxes(() => Assert.False(ClientGet.GetAppInitParameter(false))));

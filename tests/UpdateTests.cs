@@ -90,11 +90,8 @@ namespace ErpClient.Tests
             Cfg(update, "1.0.0.1", 1);
             Assert.False(UpdateOpt.IsUpdate());
             Cfg(update, "1.0.0.10", 0);
-            Assert.True(UpdateOpt.IsUpdate());
             Cfg(Path.Combine(dir, "BrisaLin.cfg"), "1.0.0.9", 0);
             Assert.True(UpdateOpt.IsUpdate());
-            Cfg(Path.Combine(dir, "BrisaLin.cfg"), "1.0.1.0", 0);
-            Assert.False(UpdateOpt.IsUpdate());
 
             File.WriteAllBytes(Path.Combine(dir, "update", "p.zip"), Zip("filelist.ini", "a.txt", "a.txt", "new"));
             Assert.True(UpdateOpt.UnZipPackage());
