@@ -110,7 +110,12 @@ namespace ErpClient.Tests
             Assert.Contains("key=\"erp_server_ip\" value=\"\"", File.ReadAllText(config));
             using (Process client = Ui.Run(Ui.Launcher("ErpClient"), "ErpClient.exe", dir))
             {
-                try { Ui.Until(() => File.ReadAllText(config).Contains("key=\"erp_server_ip\" value=\"127.0.0.1\"")); }
+                try
+                {
+                    Ui.Until(() => File.ReadAllText(config).Contains("key=\"erp_server_ip\" value=\"127.0.0.1\""));
+                    Thread.Sleep(6000);
+                    Assert.False(client.HasExited);
+                }
                 finally { client.Kill(); Directory.Delete(dir, true); }
             }
         }

@@ -55,6 +55,8 @@ namespace ErpClient.Update
         //接收网络数据
         private static void ReceiveMessage()
         {
+            try
+            {
             while (true)
             {
                 EndPoint point = new IPEndPoint(IPAddress.Any, 0);//用来保存发送方的ip和端口号  
@@ -63,6 +65,9 @@ namespace ErpClient.Update
                 string serverIp = Encoding.UTF8.GetString(buffer, 0, length);
                 QueConfigs.serverIps.Add(serverIp);
             }
+            }
+            catch (SocketException) { }//监听已被ListUdpServer关闭
+            catch (System.ObjectDisposedException) { }
         }
     }
 }
