@@ -3,10 +3,14 @@ using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Windows.Forms;
 using ErpClient.Update;
+using ErpCommon.Net;
 using Ionic.Zip;
+using Newtonsoft.Json;
 using UpdateAuto;
 using Xunit;
 
@@ -30,6 +34,7 @@ namespace ErpClient.Tests
         {
             ErpClient.AppUtil.AppPath = appPath;
             ErpClient.AppUtil.StratUpdateFlag = 0;
+            UpdateAuto.AppUtil.CurFrmUpdateTip = null;
             Directory.Delete(dir, true);
         }
 
@@ -82,6 +87,42 @@ namespace ErpClient.Tests
         }
 
         [Fact]
+        public void AFileCutShortEndsTheTransferSoTheNextCheckAsksAgain()
+        {
+            TcpListener server = new TcpListener(IPAddress.Loopback, 0);
+            server.Start();
+            try
+            {
+                ClientSocketOpt client = new ClientSocketOpt("127.0.0.1", ((IPEndPoint)server.LocalEndpoint).Port);
+                Assert.True(client.ConnectServer());
+                using (Socket socket = server.AcceptSocket())
+                {
+                    TransferFiles.ReceiveVarData(socket);
+                    Ui.Until(() => client.Status);
+                    TransferFiles.SendVarData(socket, Encoding.Unicode.GetBytes(JsonConvert.SerializeObject(new TransferFileJson { FileName = "p.zip", FileLenth = 100 })));
+                    TransferFiles.SendVarData(socket, new byte[10]);
+                }
+                Ui.Until(() => !client.Status);
+                Assert.Equal(0, ErpClient.AppUtil.StratUpdateFlag);
+            }
+            finally { server.Stop(); }
+        }
+
+        [Fact]
+        public void TheUpdaterIsStartedAgainOnceTheLastOneHasEnded()
+        {
+            string started = Path.Combine(dir, "started.log");
+            File.WriteAllText(Path.Combine(dir, "AlraLiaUpdateAuto.exe"), "#!/bin/sh\necho \"$1\" >> " + started + "\n");
+            Process.Start("chmod", "+x " + Path.Combine(dir, "AlraLiaUpdateAuto.exe")).WaitForExit();
+            Func<Process> updater = () => (Process)typeof(UpdateOpt).GetField("p", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+            UpdateOpt.ExeUpdateTipShow(false);
+            updater().WaitForExit();
+            UpdateOpt.ExeUpdateTipShow(false);
+            updater().WaitForExit();
+            Assert.Equal(2, File.ReadAllLines(started).Length);
+        }
+
+        [Fact]
         public void OnlyANewerAutomaticPackageIsUnzipped()
         {
             string update = Path.Combine(dir, "update", "BrisaLin.cfg");
@@ -119,6 +160,7 @@ namespace ErpClient.Tests
             using (Process updater = Ui.Run(Ui.Launcher("AlraLiaUpdateAuto"), "AlraLiaUpdateAuto.exe \"Restarted\" \"AlraLia\" \"Erp网民端升级工具\"", dir))
             {
                 Assert.True(updater.WaitForExit(30000));
+                Assert.Equal(0, updater.ExitCode);
             }
         }
 
@@ -147,6 +189,22 @@ namespace ErpClient.Tests
             RunSilentUpdate();
             Assert.Equal("escaped", File.ReadAllText(Path.Combine(dir, "update", "a.txt")));
             Assert.Equal("1.0.0.0", UpdateOpt.GetAppVersion());
+
+            File.WriteAllText(Path.Combine(Temp, "filelist.ini"), "a.txt\r\n");
+            File.Delete(Path.Combine(dir, "update", "BrisaLin.cfg"));
+            RunSilentUpdate();
+            Assert.Equal("1.0.0.0", UpdateOpt.GetAppVersion());
+
+            Cfg(Path.Combine(dir, "update", "BrisaLin.cfg"), "1.0.0.1", 0);
+            File.Delete(Path.Combine(Temp, "filelist.ini"));
+            UpdateAuto.AppUtil.StartExeName = "Restarted";
+            Assert.Equal(new[] { "读取filelist.ini发送错误！" }, Ui.Boxes(() =>
+            {
+                FrmUpdateTip tip = UpdateAuto.AppUtil.CurFrmUpdateTip = new FrmUpdateTip();
+                tip.Show();
+                Ui.Until(() => tip.IsDisposed);
+            }));
+            Assert.Equal("1.0.0.0", UpdateOpt.GetAppVersion());
         }
 
         [Fact]
@@ -162,6 +220,15 @@ namespace ErpClient.Tests
             Assert.Equal("1.0.0.0", UpdateOpt.GetAppVersion());
 
             File.WriteAllText(Path.Combine(Temp, "missing.txt"), "found");
+            string cfg = Path.Combine(dir, "update", "BrisaLin.cfg");
+            File.Move(cfg, cfg + ".bak");
+            restart.PerformClick();
+            Assert.False(restart.Enabled);
+            Ui.Until(() => restart.Enabled);
+            Assert.Equal("重新升级", restart.Text);
+            Assert.Contains(list.Items.Cast<MyListBox.LogItem>(), item => item.Color == Color.Red && item.Text.StartsWith("BrisaLin.cfg"));
+
+            File.Move(cfg + ".bak", cfg);
             restart.PerformClick();
             Ui.Until(() => restart.Text == "立即重启");
             Assert.DoesNotContain(list.Items.Cast<MyListBox.LogItem>(), item => item.Color == Color.Red);

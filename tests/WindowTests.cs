@@ -54,6 +54,7 @@ namespace ErpClient.Tests
             Assert.Equal("http://127.0.0.1:7511", page.getNginxUrl("0"));
             Assert.Equal("http://127.0.0.1:7512", page.getNginxUrl("1"));
             Assert.True(page.isConnectServer());
+            Ui.Until(() => { lock (erp.Messages) return erp.Messages.Contains(""); });
 
             page.maxWindow();
             Assert.Equal(FormWindowState.Maximized, Asked(main));
@@ -91,8 +92,13 @@ namespace ErpClient.Tests
             JObject after = JObject.Parse(page.recharge(Recharge(account, "2.5")));
 
             Assert.Equal(before + 3.3m, (decimal)after["data"]["balance"]);
-            string log = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Log", "Payment_" + DateTime.Now.ToString("yyyyMMdd") + ".log");
-            Assert.Contains("\"total_fee\":\"2.5\"", File.ReadAllText(log));
+            Assert.Contains("\"total_fee\":\"2.5\"", File.ReadAllText(PaymentLog));
+            Assert.Equal("0", (string)JObject.Parse(page.depositDesign("A\"16", account))["result"]);
+        }
+
+        static string PaymentLog
+        {
+            get { return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Log", "Payment_" + DateTime.Now.ToString("yyyyMMdd") + ".log"); }
         }
 
         [Fact]
@@ -103,9 +109,11 @@ namespace ErpClient.Tests
             Assert.Equal("11", (string)refused["result"]);
             Assert.Equal("充值失败", (string)refused["errormsg"]);
 
+            int logged = File.Exists(PaymentLog) ? File.ReadAllText(PaymentLog).Length : 0;
             JObject pre = JObject.Parse(page.prerecharge("{\"m\":\"200\",\"s\":\"9\",\"data\":{\"computer\":\"W016\",\"accountid\":\"someone-else\",\"total_fee\":\"1\"}}"));
             Assert.Equal("0", (string)pre["result"]);
             Assert.Equal(AppUtil.ParamInfo.UserNo, (string)pre["data"]["accountid"]);
+            Assert.Contains("\"computer\":\"W016\",\"accountid\":\"13800000000\"", File.ReadAllText(PaymentLog).Substring(logged));
         }
 
         static string Recharge(string account, string fee)

@@ -263,7 +263,7 @@ namespace ErpClient
                 {
                     //Setting the CachePath is required to enable persistent storage for localStorage, indexedDb etc.
                     //Choose your own path as the CachePath if you want to share with other applications.
-                    CachePath = Directory.GetCurrentDirectory() + "\\Cache",
+                    CachePath = AppUtil.AppPath + "Cache",
                     MultiThreadedMessageLoop = true,
                     //设置为true时，必须处理CefSharpWebBrowser.RenderHandler绘制视图
                     WindowlessRenderingEnabled = true

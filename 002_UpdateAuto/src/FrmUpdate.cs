@@ -101,10 +101,21 @@ namespace UpdateAuto
             // version changes only on a complete update.
             if (bResult)
             {
-                // 更新BrisaLin.cfg 配置文件
-                File.Copy(AppUtil.MainAppPath + @"update\BrisaLin.cfg", AppUtil.MainAppPath + @"BrisaLin.cfg", true);
-                UpdateListBox("正在替换 BrisaLin.cfg", "BrisaLin.cfg 替换成功！", false, Color.Blue);
-
+                try
+                {
+                    // 更新BrisaLin.cfg 配置文件
+                    File.Copy(AppUtil.MainAppPath + @"update\BrisaLin.cfg", AppUtil.MainAppPath + @"BrisaLin.cfg", true);
+                    UpdateListBox("正在替换 BrisaLin.cfg", "BrisaLin.cfg 替换成功！", false, Color.Blue);
+                }
+                catch (Exception ex)
+                {
+                    bResult = false;
+                    UpdateListBox("正在替换 BrisaLin.cfg", "BrisaLin.cfg 升级替换文件错误：" + ex.Message, false, Color.Red);
+                    LogWrite.WriteErrorLine(ex.Source, "BrisaLin.cfg升级替换文件错误：" + ex.Message);
+                }
+            }
+            if (bResult)
+            {
                 UpdateListBox("升级成功！", "本次升级完成...", false, Color.Blue);
                 this.Invoke(new EventHandler(delegate
                 {
@@ -191,6 +202,7 @@ namespace UpdateAuto
                 listBoxUpdateFile.Items.Clear();
                 proBar.Value = 0;
                 proBar.Maximum = lstUpdateFile.Count;
+                btnRestart.Enabled = false;
                 threadUpdate = new System.Threading.Thread(new System.Threading.ThreadStart(UpdateRun));
                 threadUpdate.Start();
             }
@@ -200,13 +212,13 @@ namespace UpdateAuto
         {
             // Asks only while the update has not succeeded or the worker is still copying.
             // Answering No keeps the form open.
-            if (!bUpdateFlag || threadUpdate.ThreadState == System.Threading.ThreadState.Running)
+            if (!bUpdateFlag || threadUpdate.IsAlive)
             {
                 if (MessageBox.Show("本次升级失败确定要退出吗？", "温馨提示", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
                 {
                     if (threadUpdate != null)
                     {
-                        if (threadUpdate.ThreadState == System.Threading.ThreadState.Running)
+                        if (threadUpdate.IsAlive)
                         {
                             try
                             {

@@ -54,6 +54,7 @@ namespace UpdateAuto
             {
                 LogWrite.WriteLine("升级主程序正在运行，将Kill退出程序后进行升级！" + AppUtil.StartExeName);
                 tipProcess.Kill();
+                tipProcess.WaitForExit();
             }
 
             StreamReader sr = null;
@@ -69,6 +70,7 @@ namespace UpdateAuto
                     }
                 }
                 sr.Close();
+                bUpdateFlag = true;
             }
             catch(Exception ex)
             {
@@ -80,8 +82,8 @@ namespace UpdateAuto
                 LogWrite.WriteErrorLine(ex.Source, "读取升级文件列表filelist.ini错误" + ex.Message);
             }
 
-            // This runs even if filelist.ini could not be read. With an empty list nothing is
-            // copied, bResult stays true, and BrisaLin.cfg is still replaced.
+            // This runs even if filelist.ini could not be read: then nothing is copied, the update
+            // counts as failed and the main app is still restarted.
             UpdateInfo("正在准备升级文件...", Color.Black);
             // 升级线程
             threadUpdate = new Thread(new ThreadStart(UpdateRun));
@@ -94,7 +96,7 @@ namespace UpdateAuto
         {
             UpdateInfo("正在开始替换文件...", Color.Black);
 
-            bool bResult = true;
+            bool bResult = bUpdateFlag;
             foreach (string fileName in lstUpdateFile)
             {
                 try
@@ -121,10 +123,18 @@ namespace UpdateAuto
             // The version config is copied only when every file succeeded.
             if (bResult)
             {
-                // 更新BrisaLin.cfg 配置文件
-                File.Copy(AppUtil.MainAppPath + @"update\BrisaLin.cfg", AppUtil.MainAppPath + @"BrisaLin.cfg", true);
-                UpdateInfo("正在替换 BrisaLin.cfg", Color.Black);
-                UpdateInfo("本次升级完成...", Color.Black);
+                try
+                {
+                    // 更新BrisaLin.cfg 配置文件
+                    File.Copy(AppUtil.MainAppPath + @"update\BrisaLin.cfg", AppUtil.MainAppPath + @"BrisaLin.cfg", true);
+                    UpdateInfo("正在替换 BrisaLin.cfg", Color.Black);
+                    UpdateInfo("本次升级完成...", Color.Black);
+                }
+                catch (Exception ex)
+                {
+                    UpdateInfo("BrisaLin.cfg升级替换文件错误：" + ex.Message, Color.Red);
+                    LogWrite.WriteErrorLine(ex.Source, "BrisaLin.cfg升级替换文件错误：" + ex.Message);
+                }
             }
             else
             {

@@ -151,9 +151,11 @@ namespace ErpClient.Html
                 System.Net.IPAddress serverIp = System.Net.IPAddress.Parse(AppUtil.ErpSrvUpdateIp);
                 System.Net.IPEndPoint ipe = new System.Net.IPEndPoint(serverIp, AppUtil.ErpSrvUpdatePort);
                 // 创建服务端的Socket对象（负责监听）
-                System.Net.Sockets.Socket socketClient = new System.Net.Sockets.Socket(System.Net.Sockets.AddressFamily.InterNetwork, System.Net.Sockets.SocketType.Stream, System.Net.Sockets.ProtocolType.Tcp);
-                //绑定端口号和IP
-                socketClient.Connect(ipe);
+                using (System.Net.Sockets.Socket socketClient = new System.Net.Sockets.Socket(System.Net.Sockets.AddressFamily.InterNetwork, System.Net.Sockets.SocketType.Stream, System.Net.Sockets.ProtocolType.Tcp))
+                {
+                    //绑定端口号和IP
+                    socketClient.Connect(ipe);
+                }
             }
             catch (System.Net.Sockets.SocketException ex)
             {
@@ -185,7 +187,7 @@ namespace ErpClient.Html
             }
             else
             {
-                string inputJson = "{\"m\":\"200\",\"s\":\"8\",\"data\":{\"computer\":\"" + computer + "\",\"accountid\":\"" + accountid + "\"} }";
+                string inputJson = "{\"m\":\"200\",\"s\":\"8\",\"data\":{\"computer\":" + JsonConvert.ToString(computer) + ",\"accountid\":" + JsonConvert.ToString(accountid) + "} }";
                 LogWrite.WriteLine("depositDesign 页面调用【网费充值方案同步接口】  inputJson =" + inputJson);
                 result = BillCenterSocket.DepositDesign(inputJson);
                 return result;
@@ -303,7 +305,7 @@ namespace ErpClient.Html
                 {
                     //充值账户，统一替换为登录账户
                     prerechargeInput.data.accountid = AppUtil.ParamInfo.UserNo;
-                    prerechargeInput.data.computer = "W017";
+                    prerechargeInput.data.computer = AppUtil.ParamInfo.MachineNum;
                     inputJson = JsonConvert.SerializeObject(prerechargeInput);
                 }
                 LogWrite.WriteLine(string.Format("prerecharge预充值本地日志={0}", inputJson));

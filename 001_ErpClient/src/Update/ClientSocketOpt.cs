@@ -38,6 +38,7 @@ namespace ErpClient.Update
             }
             catch (SocketException ex)
             {
+                socketClient.Close();
                 throw (new Exception(ex.Message));
             }
             ErpCommon.LogWrite.WriteLine("与Erp吧台端服务器连接成功！！！");
@@ -113,6 +114,7 @@ namespace ErpClient.Update
                             break;
                         }
                     }
+                    if (iRecLen < tfJson.FileLenth) throw new IOException("升级包文件接收不完整：" + tfJson.FileName);
                     fileStream.Close();
                 }
                 catch (Exception exp)
@@ -151,7 +153,7 @@ namespace ErpClient.Update
             {
                 if (socketClient != null)
                 {
-                    if (socketClient.Connected) { socketClient.Close(); socketClient = null; }
+                    socketClient.Close(); socketClient = null;
                 }
             }
             catch { }

@@ -22,9 +22,11 @@ namespace ErpClient.Update
                 // 创建服务端的节点对象（包含IP地址和端口）
                 IPEndPoint ipe = new IPEndPoint(serverIp, port);
                 // 创建客户端的Socket对象（负责监听）
-                Socket socketClient = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-                //绑定端口号和IP
-                socketClient.Connect(ipe);
+                using (Socket socketClient = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp))
+                {
+                    //绑定端口号和IP
+                    socketClient.Connect(ipe);
+                }
                 return true;//端口开放
             }
             catch (SocketException se)

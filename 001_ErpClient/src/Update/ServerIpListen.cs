@@ -46,22 +46,21 @@ namespace ErpClient.Update
         //关闭UDP监听
         private static void ListUdpServer()
         {
-            if (udpServer.Connected)
-            {
-                udpServer.Close();
-            }
+            udpServer.Close();
+            udpServer = null;
         }
 
         //接收网络数据
         private static void ReceiveMessage()
         {
+            Socket server = udpServer;
             try
             {
             while (true)
             {
                 EndPoint point = new IPEndPoint(IPAddress.Any, 0);//用来保存发送方的ip和端口号  
                 byte[] buffer = new byte[1024];
-                int length = udpServer.ReceiveFrom(buffer, ref point);//接收数据报  
+                int length = server.ReceiveFrom(buffer, ref point);//接收数据报  
                 string serverIp = Encoding.UTF8.GetString(buffer, 0, length);
                 QueConfigs.serverIps.Add(serverIp);
             }

@@ -209,7 +209,7 @@ namespace ErpClient.Update
             string exePath=AppUtil.AppPath + @"update\temp\AlraLiaUpdateAuto.exe";
             try
             {
-                if (p == null)
+                if (p == null || p.HasExited)
                 {
                     p = new Process();
                     if (File.Exists(exePath))
