@@ -6,7 +6,7 @@ set -euo pipefail
 cd "$(dirname "$0")"
 ROOT=$PWD
 RUN=$ROOT/.stubs-run
-OUT=$ROOT/001_ErpClient/bin/Debug
+OUT=$ROOT/ErpClient/bin/Debug
 export MONO_IOMAP=all PATH=$ROOT/stubs/iexplore:$PATH ERP_IEXPLORE_LOG=${ERP_IEXPLORE_LOG:-$RUN/iexplore.log}
 mkdir -p "$RUN/update"
 
