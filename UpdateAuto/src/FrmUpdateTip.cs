@@ -47,14 +47,14 @@ namespace UpdateAuto
             lblInfo.Text = "检查到新版本正在升级中...";
 
             // 检查升级主程序是否正在运行，如果在运行先Kill 掉在进行升级
-            Process tipProcess = Program.FindExeExists(AppUtil.StartExeName.ToLower());
+            Process mainProcess = Program.FindExeExists(AppUtil.StartExeName.ToLower());
             // The running main app is killed before copying so its files are not held open during
             // replacement.
-            if (tipProcess != null)
+            if (mainProcess != null)
             {
                 LogWrite.WriteLine("升级主程序正在运行，将Kill退出程序后进行升级！" + AppUtil.StartExeName);
-                tipProcess.Kill();
-                tipProcess.WaitForExit();
+                mainProcess.Kill();
+                mainProcess.WaitForExit();
             }
 
             StreamReader sr = null;
@@ -143,7 +143,7 @@ namespace UpdateAuto
 
             // The main app is restarted whether or not the update succeeded.
             UpdateInfo("正在准备重启程序请稍后...", Color.Black);
-            ExistApp();
+            ExitApp();
        
         }
 
@@ -184,7 +184,7 @@ namespace UpdateAuto
         }
 
         // 直接退出APP 程序
-        private void ExistApp()
+        private void ExitApp()
         {
             // 重启动程序
             try

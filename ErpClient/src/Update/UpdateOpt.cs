@@ -303,12 +303,12 @@ namespace ErpClient.Update
 
         public static bool Report(int hwnd, int lParam)
         {
-            string strClassName = "旺旺小助手升级工具";
-            ErpCommon.LogWrite.WriteLine( "handle ="+hwnd + " title =" + strClassName);
+            string strWindowTitle = "旺旺小助手升级工具";
+            ErpCommon.LogWrite.WriteLine( "handle ="+hwnd + " title =" + strWindowTitle);
             //得到标题  
             StringBuilder title = new StringBuilder(1024);
             GetWindowText(hwnd, title, title.Capacity);
-            if (title.ToString().IndexOf(strClassName) >= 0)
+            if (title.ToString().IndexOf(strWindowTitle) >= 0)
             {
                 //弹出主窗体
                 ShowWindowAsync(hwnd, WS_SHOWNORMAL);
