@@ -95,8 +95,7 @@ namespace ErpClient
 				return;
 			}
 			AppUtil.LastCallTime = DateTime.Now;
-			Action<EnumMsgCode, string> d = new Action<EnumMsgCode, string>(this.SendMsgProcess);
-      d(EnumMsgCode.MsgCallWebmaster, "呼叫网管");
+			this.SendMsgProcess(EnumMsgCode.MsgCallWebmaster, "呼叫网管");
 		}
 		/// <summary>
 		/// Invoke from the UI thread runs the body at once, so the window stays busy for about 4.5
@@ -147,8 +146,7 @@ namespace ErpClient
 				return;
 			}
 			AppUtil.LastCallTime = DateTime.Now;
-			Action<EnumMsgCode, string> d = new Action<EnumMsgCode, string>(this.SendMsgProcess);
-			d(EnumMsgCode.MsgCallHouseKeeper, "呼叫保洁员");
+			this.SendMsgProcess(EnumMsgCode.MsgCallHouseKeeper, "呼叫保洁员");
 		}
 		private void btnWaiter_MouseLeave(object sender, EventArgs e)
 		{
