@@ -7,7 +7,7 @@ using Xunit;
 
 namespace ErpClient.Tests
 {
-    /// <summary>Jobs 9, 12 and 13: calling staff, the mobile permission, binding the Erp server address.</summary>
+    /// <summary>Calling staff, the mobile permission, binding the Erp server address.</summary>
     public class CallTests : IDisposable
     {
         readonly FakeErpServer erp = new FakeErpServer();

@@ -13,7 +13,7 @@ using Xunit;
 
 namespace ErpClient.Tests
 {
-    /// <summary>Jobs 1 to 4: debug and production start, Erp server discovery, a second start.</summary>
+    /// <summary>Debug and production start, Erp server discovery, a second start.</summary>
     public class StartTests
     {
         [Fact]

@@ -16,7 +16,7 @@ using Xunit;
 
 namespace ErpClient.Tests
 {
-    /// <summary>Jobs 11, 14 and 15: self-update from the Erp server, and the updater, in an install folder of their own.</summary>
+    /// <summary>Self-update from the Erp server, and the updater, in an install folder of their own.</summary>
     public class UpdateTests : IDisposable
     {
         readonly string dir = Path.Combine(Path.GetTempPath(), "erp-update-" + Guid.NewGuid().ToString("N"));

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace ErpClient.Tests
 {
-    /// <summary>Jobs 5 to 8 and 10: the windows' pages call the objects the windows registered.</summary>
+    /// <summary>The windows' pages call the objects the windows registered.</summary>
     public class WindowTests : IDisposable
     {
         readonly FakeErpServer erp = new FakeErpServer();
